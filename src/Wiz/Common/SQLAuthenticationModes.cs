@@ -1,0 +1,9 @@
+namespace TALLENEX.Wiz.Common
+{
+    public enum SQLAuthenticationModes
+    {
+        SQL_SERVER,
+        WINDOWS
+    }
+
+}
