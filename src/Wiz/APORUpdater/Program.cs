@@ -134,8 +134,7 @@ namespace TALLENEX.Wiz.APORUpdater
             catch (Exception exMain)
             {
                 // Every failure ends here, whether it is a bad parameter or an error thrown by the
-                // update itself. Main returns normally afterwards, so the process exit code does
-                // not signal the error; only the help path sets a non-zero code.
+                // update itself. ManageError sets InfoManager.ExitCode, which ends the process below.
                 InfoManager.ManageError(exMain);
 
                 //keep console alive
@@ -143,6 +142,7 @@ namespace TALLENEX.Wiz.APORUpdater
                     UIManager.WaitInUserUI();
 
             }
+            Environment.Exit(InfoManager.ExitCode);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Collections.Specialized;
 
@@ -106,7 +107,8 @@ namespace TALLENEX.Wiz.Common
             }
         }
 
-        public ICollection Keys { get { return Parameters.Keys; } }
+        // StringDictionary keeps its keys lower-cased; they are handed out upper-cased as they were added.
+        public ICollection Keys { get { return Parameters.Keys.Cast<string>().Select(k => k.ToUpper()).ToList(); } }
 
         public bool GetBooleanValue(string Param, bool NullValue)
         {

@@ -6,8 +6,8 @@ namespace TALLENEX.Wiz.Encryption
         private const string m_Key = "RC4_KEY_PLACEHOLDER";
         #endregion
         #region --AES variable--
-        private const string _vector = "AES_IV_PLACEHOLDER";
-        private const string _key = "AES_KEY_PLACEHOLDER";
+        private const string _vector = "AES_IV_PLACEHOLD";
+        private const string _key = "AES_KEY_PLACEHOLDER_PADDED_TO_32";
         #endregion
         #region --parameters members--
         private static TALLENEX.CRAWiz.Security.SecurityLibrary _securityLibrary;

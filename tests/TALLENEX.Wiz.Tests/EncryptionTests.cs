@@ -1,0 +1,55 @@
+using System;
+using TALLENEX.CRAWiz.Security;
+using TALLENEX.CRAWiz.Security.Interface;
+using TALLENEX.Wiz.Encryption;
+using Xunit;
+
+namespace TALLENEX.Wiz.Tests
+{
+    public class EncryptionTests
+    {
+        [Fact]
+        public void SecurityLibrary_HashesAndValidates()
+        {
+            ISecurityLibrary security = new SecurityLibrary();
+            string salt = security.GenerateSalt();
+            Assert.Equal(24, Convert.FromBase64String(salt).Length);
+            Assert.NotEqual(salt, security.GenerateSalt());
+            string hash = security.GenerateHash("P@ssw0rd", salt);
+            Assert.Equal(180, Convert.FromBase64String(hash).Length);
+            Assert.True(security.ValidateHash(hash, "P@ssw0rd", salt));
+            Assert.False(security.ValidateHash(hash, "P@ssw0rD", salt));
+            Assert.False(security.ValidateHash(hash, "P@ssw0rd", security.GenerateSalt()));
+            Assert.Equal("", security.GenerateHash("", salt));
+        }
+
+        [Fact]
+        public void SecurityLibrary_AesRoundTrip()
+        {
+            ISecurityLibrary security = new SecurityLibrary();
+            security.InitEncrypt("0123456789abcdef", "0123456789abcdef0123456789abcdef");
+            string encrypted = security.Encrypt("wizpassword");
+            Assert.NotEqual("wizpassword", encrypted);
+            Assert.Equal("wizpassword", security.Decrypt(encrypted));
+            Assert.StartsWith("Error decrypting: ", Assert.Throws<Exception>(() => security.Decrypt("not base64!")).Message);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CRAEncryption_RoundTrips(bool useAES)
+        {
+            lock (typeof(CRAEncryption))
+            {
+                CRAEncryption.UseAES = useAES;
+                try
+                {
+                    string encrypted = CRAEncryption.Encrypt("wizpassword");
+                    Assert.NotEqual("wizpassword", encrypted);
+                    Assert.Equal("wizpassword", CRAEncryption.Decrypt(encrypted));
+                }
+                finally { CRAEncryption.UseAES = false; }
+            }
+        }
+    }
+}
