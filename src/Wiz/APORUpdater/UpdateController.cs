@@ -238,8 +238,8 @@ namespace TALLENEX.Wiz.APORUpdater
                         sQuery = "INSERT INTO TreasuryRate(Rate_Date, Maturity, Rate)";
                         sQuery += Environment.NewLine + "SELECT T.Rate_Effective_Date, T.Maturity, T.Rate";
                         sQuery += Environment.NewLine + "FROM TreasuryRate AS R RIGHT JOIN ReferenceRate_Temp AS T";
-                        sQuery += Environment.NewLine + "ON R.Rate_Date = T.Rate_Effective_Date AND R.Maturity = T.Maturity AND T.RateType = 3";
-                        sQuery += Environment.NewLine + "WHERE R.Rate_Date IS NULL";
+                        sQuery += Environment.NewLine + "ON R.Rate_Date = T.Rate_Effective_Date AND R.Maturity = T.Maturity";
+                        sQuery += Environment.NewLine + "WHERE R.Rate_Date IS NULL AND T.RateType = 3";
 
                         iRowCount = SqlHelper.ExecuteNonQuery(sqlTrans, CommandType.Text, sQuery);
 
