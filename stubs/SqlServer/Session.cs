@@ -233,7 +233,7 @@ public partial class Session
     }
 
     /// <summary>Runs PostgreSQL SQL and writes its result sets (or its row count) as TDS tokens.</summary>
-    private void Run(string sql, IEnumerable<NpgsqlParameter> parameters, TokenWriter w, ushort status)
+    private void Run(string sql, IEnumerable<NpgsqlParameter> parameters, TokenWriter w, ushort status, byte done = TokenWriter.DONE)
     {
         using NpgsqlCommand cmd = new NpgsqlCommand(sql, _conn, _tx);
         if (parameters != null) cmd.Parameters.AddRange(parameters.ToArray());
@@ -254,10 +254,10 @@ public partial class Session
                 w.Row(columns, values);
                 rows++;
             }
-            w.Done(TokenWriter.DONE, status, rows, 0xC1);
+            w.Done(done, status, rows, 0xC1);
         } while (reader.NextResult());
         reader.Close();
-        if (!results) w.Done(TokenWriter.DONE, status, reader.RecordsAffected >= 0 ? reader.RecordsAffected : null);
+        if (!results) w.Done(done, status, reader.RecordsAffected >= 0 ? reader.RecordsAffected : null);
     }
 
     private void ChangeDatabase(string database, TokenWriter w)
@@ -282,7 +282,7 @@ public partial class Session
                 new[] { new NpgsqlParameter("table", table) }, w, status);
             return true;
         }
-        return CallProcedure(name, Regex.Matches(args, @"('([^']|'')*'|[^,]+)").Select(a => a.Value.Trim()).Where(a => a.Length > 0).ToList(), w, status);
+        return CallProcedure(name, args, w, status);
     }
 
     private void TransactionRequest(byte[] data, TokenWriter w)

@@ -104,14 +104,30 @@ public class TdsColumn
         return c;
     }
 
-    public void WriteMetadata(TokenWriter w)
+    public bool IsPlp => IsShortLength && Length == 0xFFFF;
+
+    public void WriteTypeInfo(TokenWriter w)
     {
-        w.UInt32(0);
-        w.UInt16(0x0009);
         w.Byte(Type);
         if (IsShortLength) w.UInt16((ushort)Length); else w.Byte((byte)Length);
         if (Type == DECIMALN || Type == NUMERICN) { w.Byte(Precision); w.Byte(Scale); }
         if (IsChar) w.Bytes(Collation);
+    }
+
+    public static TdsColumn ReadTypeInfo(TdsReader r)
+    {
+        TdsColumn c = new TdsColumn { Type = r.Byte() };
+        c.Length = c.IsShortLength ? r.UInt16() : r.Byte();
+        if (c.Type == DECIMALN || c.Type == NUMERICN) { c.Precision = r.Byte(); c.Scale = r.Byte(); }
+        if (c.IsChar) r.Bytes(5);
+        return c;
+    }
+
+    public void WriteMetadata(TokenWriter w)
+    {
+        w.UInt32(0);
+        w.UInt16(0x0009);
+        WriteTypeInfo(w);
         w.BVarChar(Name);
     }
 
@@ -119,10 +135,7 @@ public class TdsColumn
     {
         r.UInt32();
         r.UInt16();
-        TdsColumn c = new TdsColumn { Type = r.Byte() };
-        c.Length = c.IsShortLength ? r.UInt16() : r.Byte();
-        if (c.Type == DECIMALN || c.Type == NUMERICN) { c.Precision = r.Byte(); c.Scale = r.Byte(); }
-        if (c.IsChar) r.Bytes(5);
+        TdsColumn c = ReadTypeInfo(r);
         c.Name = r.BVarChar();
         return c;
     }
@@ -131,7 +144,7 @@ public class TdsColumn
     {
         if (value == null || value is DBNull)
         {
-            if (IsShortLength) w.UInt16(0xFFFF); else w.Byte(0);
+            if (IsPlp) w.Int64(-1); else if (IsShortLength) w.UInt16(0xFFFF); else w.Byte(0);
             return;
         }
         switch (Type)
@@ -165,25 +178,39 @@ public class TdsColumn
                 break;
             case BIGVARBINARY:
             case BIGBINARY:
-                byte[] bin = (byte[])value;
-                w.UInt16((ushort)bin.Length);
-                w.Bytes(bin);
+                WriteShort(w, (byte[])value);
                 break;
             default:
                 string s = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                 if (Type == BIGCHAR) s = s.PadRight(Length);
-                byte[] text = TextEncoding.GetBytes(s);
-                w.UInt16((ushort)text.Length);
-                w.Bytes(text);
+                WriteShort(w, TextEncoding.GetBytes(s));
                 break;
         }
     }
 
+    private void WriteShort(TokenWriter w, byte[] b)
+    {
+        if (IsPlp) { w.Int64(b.Length); if (b.Length > 0) { w.Int32(b.Length); w.Bytes(b); } w.Int32(0); }
+        else { w.UInt16((ushort)b.Length); w.Bytes(b); }
+    }
+
     public object ReadValue(TdsReader r)
     {
-        int len = IsShortLength ? r.UInt16() : r.Byte();
-        if ((IsShortLength && len == 0xFFFF) || (!IsShortLength && len == 0)) return DBNull.Value;
-        byte[] b = r.Bytes(len);
+        byte[] b;
+        if (IsPlp)
+        {
+            if (r.UInt64() == ulong.MaxValue) return DBNull.Value;
+            MemoryStream chunks = new MemoryStream();
+            for (uint n = r.UInt32(); n > 0; n = r.UInt32()) chunks.Write(r.Bytes((int)n));
+            b = chunks.ToArray();
+        }
+        else
+        {
+            int n = IsShortLength ? r.UInt16() : r.Byte();
+            if ((IsShortLength && n == 0xFFFF) || (!IsShortLength && n == 0)) return DBNull.Value;
+            b = r.Bytes(n);
+        }
+        int len = b.Length;
         switch (Type)
         {
             case INTN: return len == 8 ? BitConverter.ToInt64(b) : len == 4 ? BitConverter.ToInt32(b) : len == 2 ? BitConverter.ToInt16(b) : (object)(int)b[0];
@@ -288,6 +315,8 @@ public class TdsReader
     public byte Byte() => _data[Position++];
     public byte[] Bytes(int n) { byte[] b = _data.AsSpan(Position, n).ToArray(); Position += n; return b; }
     public ushort UInt16() { ushort v = BinaryPrimitives.ReadUInt16LittleEndian(_data.AsSpan(Position)); Position += 2; return v; }
+    public ulong UInt64() { ulong v = BinaryPrimitives.ReadUInt64LittleEndian(_data.AsSpan(Position)); Position += 8; return v; }
+    public byte Peek() => _data[Position];
     public uint UInt32() { uint v = BinaryPrimitives.ReadUInt32LittleEndian(_data.AsSpan(Position)); Position += 4; return v; }
     public string Unicode(int chars) => Encoding.Unicode.GetString(Bytes(chars * 2));
     public string BVarChar() => Unicode(Byte());

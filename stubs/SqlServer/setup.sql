@@ -6,9 +6,16 @@ SET client_min_messages = warning;
 DROP DATABASE IF EXISTS general WITH (FORCE);
 DROP DATABASE IF EXISTS treasury WITH (FORCE);
 DROP DATABASE IF EXISTS norates WITH (FORCE);
+DROP DATABASE IF EXISTS objectstore WITH (FORCE);
 DROP DATABASE IF EXISTS tds_template WITH (FORCE);
 DROP ROLE IF EXISTS aporuser;
-CREATE ROLE aporuser LOGIN PASSWORD 'AporPass1';
+DROP ROLE IF EXISTS wizuser;
+DROP ROLE IF EXISTS crawiz;
+-- wizuser is the CRA Wiz login that owns General; aporuser, a SQL login given its rights.
+CREATE ROLE wizuser LOGIN PASSWORD 'WizPass1';
+CREATE ROLE aporuser LOGIN PASSWORD 'AporPass1' IN ROLE wizuser;
+-- crawiz logs into objectstore with the password CRAConnection names when it finds no CRAWiz.ini.
+CREATE ROLE crawiz LOGIN PASSWORD 'PASSWORD_PLACEHOLDER';
 
 -- What every database of the stand-in has, as SQL Server has it.
 CREATE DATABASE tds_template;
@@ -31,9 +38,9 @@ CREATE OPERATOR = (LEFTARG = character, RIGHTARG = integer, FUNCTION = tsql_char
 \c postgres
 
 -- General: ReferenceRate with some of the data file's rows, some of them at other rates.
-CREATE DATABASE general TEMPLATE tds_template OWNER aporuser;
+CREATE DATABASE general TEMPLATE tds_template OWNER wizuser;
 \c general
-SET ROLE aporuser;
+SET ROLE wizuser;
 CREATE TABLE ReferenceRate (Rate_Effective_Date datetime NOT NULL, Maturity int NOT NULL, Rate decimal(5, 2), RateType char(1), RateSource char(1));
 INSERT INTO ReferenceRate VALUES
 ('2026-11-02', 1, 6.11, '1', 'F'),
@@ -64,3 +71,15 @@ INSERT INTO TreasuryRate VALUES
 
 -- NoRates: neither table.
 CREATE DATABASE norates TEMPLATE tds_template OWNER aporuser;
+
+-- objectstore: the wiz login, its password encrypted with CRAEncryption (AES), and the procedure that hands both out.
+CREATE DATABASE objectstore TEMPLATE tds_template OWNER crawiz;
+\c objectstore
+SET ROLE crawiz;
+CREATE TABLE Properties (Property varchar(64) NOT NULL, Value varchar(256));
+INSERT INTO Properties VALUES ('username', 'wizuser'), ('server', '93v86M5OULOO6GzIX8k7FQ==');
+CREATE PROCEDURE wiz_util_GetPostLogIn(INOUT UserName varchar, INOUT Password varchar) LANGUAGE plpgsql AS $$
+BEGIN
+    SELECT Value INTO UserName FROM Properties WHERE Property = 'username';
+    SELECT Value INTO Password FROM Properties WHERE Property = 'server';
+END $$;

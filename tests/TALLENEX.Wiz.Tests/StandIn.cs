@@ -31,14 +31,28 @@ namespace TALLENEX.Wiz.Tests
             }
         }
 
+        public static string ConnectionString(string database, string user = User, string password = Password)
+        {
+            return "Data Source=" + Server + ";Initial Catalog=" + database + ";User ID=" + user + ";Password=" + password + ";Pooling=false";
+        }
+
         public static DataTable Query(string database, string sql)
         {
-            using (SqlConnection conn = new SqlConnection("Data Source=" + Server + ";Initial Catalog=" + database + ";User ID=" + User + ";Password=" + Password + ";Pooling=false"))
-            using (SqlDataAdapter adapter = new SqlDataAdapter(sql, conn))
+            using (SqlDataAdapter adapter = new SqlDataAdapter(sql, ConnectionString(database)))
             {
                 DataTable table = new DataTable();
                 adapter.Fill(table);
                 return table;
+            }
+        }
+
+        public static int Execute(string connectionString, string sql)
+        {
+            using (SqlConnection conn = new SqlConnection(connectionString))
+            using (SqlCommand cmd = new SqlCommand(sql, conn))
+            {
+                conn.Open();
+                return cmd.ExecuteNonQuery();
             }
         }
     }
