@@ -98,6 +98,8 @@ public partial class Session
         if (_loginDatabase.Length == 0) _loginDatabase = "postgres";
         try
         {
+            // Integrated security: the SSPI exchange names the user, and the password is not used.
+            if ((data[25] & 0x80) != 0 && !Authenticate(data, w)) return;
             _conn = Connect(_loginDatabase);
         }
         catch (PostgresException ex)
@@ -126,7 +128,7 @@ public partial class Session
     {
         NpgsqlConnectionStringBuilder b = new NpgsqlConnectionStringBuilder
         {
-            Host = _pgHost, Port = _pgPort, Username = _user, Password = _password,
+            Host = _password == null ? PgSocket : _pgHost, Port = _pgPort, Username = _user, Password = _password,
             Database = database.ToLowerInvariant(), Pooling = false, Enlist = false,
         };
         NpgsqlConnection conn = new NpgsqlConnection(b.ConnectionString);

@@ -67,6 +67,17 @@ namespace TALLENEX.Wiz.Tests
         }
 
         [Fact]
+        public void WindowsLogin_UpdatesGeneralAsTheKerberosPrincipal()
+        {
+            // The ticket of aporuser@WIZ.TEST, taken by stubs/Kerberos/setup.sh; the SPN names localhost.
+            Updater run = Updater.Run("/SERVER:" + StandIn.Server.Replace("127.0.0.1", "localhost"), "/DATABASE:General", "/WIN_AUTH", "/SILENT");
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains("3 rows updated in ReferenceRate Table", run.Log);
+            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
+            Assert.Equal(37, StandIn.Query("General", "SELECT * FROM ReferenceRate").Rows.Count);
+        }
+
+        [Fact]
         public void Errors_AreLoggedAndEndWithMinusOne_LeavingNothingChanged()
         {
             Updater run = Update("NoRates");
