@@ -133,6 +133,8 @@ public partial class Session
         };
         NpgsqlConnection conn = new NpgsqlConnection(b.ConnectionString);
         conn.Open();
+        // Databases are laid anew by the setup script; types such as citext then have new OIDs.
+        conn.ReloadTypes();
         _database = database;
         return conn;
     }

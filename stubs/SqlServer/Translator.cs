@@ -45,7 +45,8 @@ public static class Translator
         throw new FormatException("Incorrect syntax: unclosed parenthesis.");
     }
 
-    /// <summary>Splits a batch into statements: on ';' and before EXEC, USE and SET FMTONLY at the outer level.</summary>
+    /// <summary>Splits a batch into statements: on ';', before EXEC, USE and SET FMTONLY, and before INSERT,
+    /// UPDATE, DELETE, CREATE, DROP, ALTER and TRUNCATE that start a line, at the outer level.</summary>
     public static List<string> Split(string batch)
     {
         List<string> statements = new List<string>();
@@ -59,8 +60,9 @@ public static class Translator
             else if (c == ')') depth--;
             else if (c == ';' && depth == 0) { Add(statements, batch.Substring(start, i - start)); start = i + 1; }
             else if (depth == 0 && (i == 0 || !IsWordChar(batch[i - 1])) && batch.Substring(start, i - start).Trim().Length > 0
-                && Regex.IsMatch(batch.Substring(i, Math.Min(30, batch.Length - i)), @"^(EXEC(UTE)?|USE|SET\s+FMTONLY)\b", RegexOptions.IgnoreCase)
-                && !Regex.IsMatch(batch.Substring(start, i - start), @"^\s*(IF|CREATE)\b", RegexOptions.IgnoreCase))
+                && (Regex.IsMatch(batch.Substring(i, Math.Min(30, batch.Length - i)), @"^(EXEC(UTE)?|USE|SET\s+FMTONLY)\b", RegexOptions.IgnoreCase)
+                    || (batch[i - 1] == '\n' && Regex.IsMatch(batch.Substring(i, Math.Min(30, batch.Length - i)), @"^(INSERT|UPDATE|DELETE|CREATE|DROP|ALTER|TRUNCATE)\b", RegexOptions.IgnoreCase)))
+                && !Regex.IsMatch(batch.Substring(start, i - start), @"^\s*(IF|CREATE\s+(PROC|PROCEDURE|FUNCTION|TRIGGER|VIEW))\b", RegexOptions.IgnoreCase))
             {
                 Add(statements, batch.Substring(start, i - start));
                 start = i;

@@ -6,6 +6,7 @@ SET client_min_messages = warning;
 DROP DATABASE IF EXISTS general WITH (FORCE);
 DROP DATABASE IF EXISTS treasury WITH (FORCE);
 DROP DATABASE IF EXISTS norates WITH (FORCE);
+DROP DATABASE IF EXISTS samples WITH (FORCE);
 DROP DATABASE IF EXISTS objectstore WITH (FORCE);
 DROP DATABASE IF EXISTS tds_template WITH (FORCE);
 DROP ROLE IF EXISTS aporuser;
@@ -56,6 +57,13 @@ INSERT INTO ReferenceRate VALUES
 ('2026-11-09', 5, 6.43, '1', 'F'),
 ('2026-11-09', 10, 6.48, '1', 'F'),
 ('2026-10-26', 1, 6.05, '1', 'F');
+-- A procedure that returns rows (a function here) and one with an output parameter.
+CREATE FUNCTION GetRatesByType(RateTypeNo int) RETURNS TABLE (Rate_Effective_Date datetime, Maturity int, Rate decimal(5, 2))
+    LANGUAGE sql STABLE AS 'SELECT r.Rate_Effective_Date, r.Maturity, r.Rate FROM ReferenceRate r WHERE r.RateType = RateTypeNo ORDER BY 1, 2';
+CREATE PROCEDURE CountRatesByType(RateTypeNo int, INOUT Total int) LANGUAGE plpgsql AS $$
+BEGIN
+    SELECT COUNT(*) INTO Total FROM ReferenceRate WHERE RateType = RateTypeNo;
+END $$;
 \c postgres
 
 -- Treasury: only TreasuryRate, with some of the data file's treasury rows, one at another rate.
@@ -71,6 +79,8 @@ INSERT INTO TreasuryRate VALUES
 
 -- NoRates: neither table.
 CREATE DATABASE norates TEMPLATE tds_template OWNER aporuser;
+-- Samples: empty, for scripts.
+CREATE DATABASE samples TEMPLATE tds_template OWNER aporuser;
 
 -- objectstore: the wiz login, its password encrypted with CRAEncryption (AES), and the procedure that hands both out.
 CREATE DATABASE objectstore TEMPLATE tds_template OWNER crawiz;

@@ -34,6 +34,25 @@ namespace TALLENEX.Wiz.Tests
             Assert.StartsWith("Error decrypting: ", Assert.Throws<Exception>(() => security.Decrypt("not base64!")).Message);
         }
 
+        [Fact]
+        public void SecurityLibrary_RefusesToEncryptBeforeInitEncrypt()
+        {
+            ISecurityLibrary security = new SecurityLibrary();
+            Assert.Equal("Encryption is not initialized.", Assert.Throws<Exception>(() => security.Encrypt("x")).Message);
+            Assert.Equal("Encryption is not initialized.", Assert.Throws<Exception>(() => security.Decrypt("eA==")).Message);
+        }
+
+        [Fact]
+        public void RC4_StringFormsRoundTrip()
+        {
+            string encrypted = RC4.Encrypt("key", "wizpassword");
+            Assert.Equal(22, Convert.FromBase64String(encrypted).Length);
+            Assert.Equal("wizpassword", RC4.Decrypt("key", encrypted));
+            Assert.NotEqual("wizpassword", RC4.Decrypt("other", encrypted));
+            Assert.Equal("065066", RC4.Encode(new byte[] { 65, 66 }));
+            Assert.Equal("AB", RC4.Decode(RC4.Decode("065066")));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
