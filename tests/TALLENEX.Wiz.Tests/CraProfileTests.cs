@@ -13,19 +13,10 @@ namespace TALLENEX.Wiz.Tests
 
         public CraProfileTests() { StandIn.Reset(); }
 
-        private static void AssertGeneralUpdated(Updater run)
-        {
-            Assert.Equal(0, run.ExitCode);
-            Assert.Contains("3 rows updated in ReferenceRate Table", run.Log);
-            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
-            Assert.Contains("Update operation completed successfully", run.Log);
-            Assert.Equal(37, StandIn.Query("General", "SELECT * FROM ReferenceRate").Rows.Count);
-        }
-
         [Fact]
         public void ServerAlone_UpdatesGeneralWithTheLoginFromTheProcedure()
         {
-            AssertGeneralUpdated(Updater.Run("/SERVER:" + StandIn.Server, "/SILENT"));
+            UpdateTests.AssertGeneralUpdated(Updater.Run("/SERVER:" + StandIn.Server, "/SILENT"));
         }
 
         [Fact]
@@ -33,7 +24,7 @@ namespace TALLENEX.Wiz.Tests
         {
             StandIn.Execute(ObjectStore, "DROP PROCEDURE wiz_util_GetPostLogIn");
             Assert.Equal("wizuser", new Configuration().GetWizUserName(ObjectStore));
-            AssertGeneralUpdated(Updater.Run("/SERVER:" + StandIn.Server, "/SILENT"));
+            UpdateTests.AssertGeneralUpdated(Updater.Run("/SERVER:" + StandIn.Server, "/SILENT"));
         }
 
         [Fact]

@@ -26,9 +26,7 @@ namespace TALLENEX.Wiz.Tests
         [Fact]
         public void EncryptedPassword_LogsIn()
         {
-            Updater run = Update(Encrypt("<encryption-key>", StandIn.Password));
-            Assert.Equal(0, run.ExitCode);
-            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
+            UpdateTests.AssertGeneralUpdated(Update(Encrypt("<encryption-key>", StandIn.Password)));
         }
 
         [Fact]

@@ -23,6 +23,16 @@ namespace TALLENEX.Wiz.Tests
             return Updater.Run("/SERVER:" + StandIn.Server, "/DATABASE:" + database, "/USER:" + StandIn.User, "/PWD:" + password, "/SILENT");
         }
 
+        /// <summary>A first run on General's sample data: 3 rates changed, 24 rows added.</summary>
+        internal static void AssertGeneralUpdated(Updater run)
+        {
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains("3 rows updated in ReferenceRate Table", run.Log);
+            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
+            Assert.Contains("Update operation completed successfully", run.Log);
+            Assert.Equal(DataFile.Length + 1, StandIn.Query("General", "SELECT * FROM ReferenceRate").Rows.Count);
+        }
+
         private static string Row(DataRow r, params string[] columns)
         {
             return string.Join("\t", columns.Select(c => r[c] is DateTime d ? d.ToString("yyyy-MM-dd") : r[c] is decimal m ? m.ToString("0.00") : r[c].ToString()));
@@ -32,14 +42,10 @@ namespace TALLENEX.Wiz.Tests
         public void ReferenceRate_UpdatesChangedAndInsertsMissingRows_Once()
         {
             Updater run = Update("General");
-            Assert.Equal(0, run.ExitCode);
-            Assert.Contains("3 rows updated in ReferenceRate Table", run.Log);
-            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
-            Assert.Contains("Update operation completed successfully", run.Log);
+            AssertGeneralUpdated(run);
 
             DataTable table = StandIn.Query("General", "SELECT * FROM ReferenceRate");
             string[] rows = table.Rows.Cast<DataRow>().Select(r => Row(r, "Rate_Effective_Date", "Maturity", "Rate", "RateType", "RateSource")).ToArray();
-            Assert.Equal(DataFile.Length + 1, rows.Length);
             Assert.All(DataFile, line => Assert.Contains(string.Join("\t", line), rows));
             Assert.Contains("2026-10-26\t1\t6.05\t1\tF", rows);
 
@@ -70,11 +76,7 @@ namespace TALLENEX.Wiz.Tests
         public void WindowsLogin_UpdatesGeneralAsTheKerberosPrincipal()
         {
             // The ticket of aporuser@WIZ.TEST, taken by stubs/Kerberos/setup.sh; the SPN names localhost.
-            Updater run = Updater.Run("/SERVER:" + StandIn.Server.Replace("127.0.0.1", "localhost"), "/DATABASE:General", "/WIN_AUTH", "/SILENT");
-            Assert.Equal(0, run.ExitCode);
-            Assert.Contains("3 rows updated in ReferenceRate Table", run.Log);
-            Assert.Contains("24 rows inserted in ReferenceRate Table", run.Log);
-            Assert.Equal(37, StandIn.Query("General", "SELECT * FROM ReferenceRate").Rows.Count);
+            AssertGeneralUpdated(Updater.Run("/SERVER:" + StandIn.Server.Replace("127.0.0.1", "localhost"), "/DATABASE:General", "/WIN_AUTH", "/SILENT"));
         }
 
         [Fact]
