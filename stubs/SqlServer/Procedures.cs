@@ -61,7 +61,7 @@ public partial class Session
         }
         if (kind == null)
         {
-            Fail(w, 2812, "Could not find stored procedure '" + name + "'.", false);
+            Fail(w, 2812, "Could not find stored procedure '" + name + "'.");
             return false;
         }
         string args = string.Join(", ", literals ?? parameters.Select((p, i) => "@p" + i));

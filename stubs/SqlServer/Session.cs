@@ -51,7 +51,7 @@ public partial class Session
                     case 0x0E: TransactionRequest(data, w); break;
                     case 0x07: BulkLoad(data, w); break;
                     case 0x06: w.Done(TokenWriter.DONE, 0x20, null); break;
-                    default: Fail(w, 50000, "Unsupported TDS message type " + type + ".", false); break;
+                    default: Fail(w, 50000, "Unsupported TDS message type " + type + "."); break;
                 }
                 _tds.Write(0x04, w.ToArray());
                 if (type == 0x10 && _conn == null) break;
@@ -151,7 +151,7 @@ public partial class Session
         }
     }
 
-    private void Fail(TokenWriter w, int number, string message, bool more)
+    private void Fail(TokenWriter w, int number, string message)
     {
         w.Error(number, 16, message);
         w.Done(TokenWriter.DONE, TokenWriter.DONE_ERROR, null);
@@ -163,7 +163,7 @@ public partial class Session
         {
             "42P01" => 208, "42703" => 207, "42883" => 2812, "42P07" => 2714, "23505" => 2627, "28P01" or "28000" => 18456, _ => 50000,
         } : 50000;
-        Fail(w, number, ex is PostgresException p ? p.MessageText : ex.Message, false);
+        Fail(w, number, ex is PostgresException p ? p.MessageText : ex.Message);
     }
 
     private void Batch(byte[] data, TokenWriter w)
