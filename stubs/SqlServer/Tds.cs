@@ -239,7 +239,6 @@ public class TokenWriter
     public const ushort DONE_MORE = 0x01, DONE_ERROR = 0x02, DONE_COUNT = 0x10;
 
     public byte[] ToArray() => _ms.ToArray();
-    public long Position => _ms.Length;
     public void Byte(byte b) => _ms.WriteByte(b);
     public void Bytes(byte[] b) => _ms.Write(b);
     public void UInt16(ushort v) { Span<byte> s = stackalloc byte[2]; BinaryPrimitives.WriteUInt16LittleEndian(s, v); _ms.Write(s); }
@@ -269,16 +268,15 @@ public class TokenWriter
         Int64(rowCount ?? 0);
     }
 
-    public void Message(byte token, int number, byte state, byte severity, string text, string procName = "")
+    /// <summary>An ERROR token.</summary>
+    public void Error(int number, byte severity, string text)
     {
-        Sized(token, w =>
+        Sized(0xAA, w =>
         {
-            w.Int32(number); w.Byte(state); w.Byte(severity);
-            w.UsVarChar(text); w.BVarChar("SQLSTANDIN"); w.BVarChar(procName); w.Int32(1);
+            w.Int32(number); w.Byte(1); w.Byte(severity);
+            w.UsVarChar(text); w.BVarChar("SQLSTANDIN"); w.BVarChar(""); w.Int32(1);
         });
     }
-
-    public void Error(int number, byte severity, string text) => Message(0xAA, number, 1, severity, text);
 
     public void EnvChange(byte type, string newValue, string oldValue)
     {
@@ -310,7 +308,7 @@ public class TdsReader
     private readonly byte[] _data;
     public int Position;
 
-    public TdsReader(byte[] data, int position = 0) { _data = data; Position = position; }
+    public TdsReader(byte[] data) { _data = data; }
     public bool AtEnd => Position >= _data.Length;
     public byte Byte() => _data[Position++];
     public byte[] Bytes(int n) { byte[] b = _data.AsSpan(Position, n).ToArray(); Position += n; return b; }
