@@ -7,6 +7,7 @@ using Xunit;
 
 namespace TALLENEX.Wiz.Tests
 {
+    [Collection("Windows")]
     public class SettingsFactoryTests
     {
         // Runs GetSettings on a UI thread; while the parameters dialog is up, 'answer' fills it in.

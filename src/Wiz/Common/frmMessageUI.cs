@@ -31,6 +31,8 @@ namespace TALLENEX.Wiz.Common
             txtSubMessage = new TextBox { Name = "txtSubMessage", Location = new Point(12, 92), Size = new Size(456, 160), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
             btnClose = new Button { Name = "btnClose", Text = "Close", Location = new Point(393, 264), Size = new Size(75, 25) };
             btnClose.Click += delegate { Close(); };
+            // Mono leaves a form that was shown and hidden disabled in a later ShowDialog: enable it when it shows.
+            VisibleChanged += delegate { if (Visible) Enabled = true; };
 
             Controls.AddRange(new Control[] { lblMainMessage, pbMain, pbSub, txtSubMessage, btnClose });
         }
