@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using System.Windows.Forms;
 using TALLENEX.Wiz.APORUpdater;
 using TALLENEX.Wiz.Common;
 using Xunit;
@@ -14,27 +12,8 @@ namespace TALLENEX.Wiz.Tests
         private static object GetSettingsAnswering(CommandLineArgs args, Action<frmParameters> answer)
         {
             object result = null;
-            Thread ui = new Thread(() =>
-            {
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += delegate
-                {
-                    frmParameters form = Application.OpenForms["frmParameters"] as frmParameters;
-                    if (form != null && form.Visible)
-                    {
-                        timer.Stop();
-                        answer(form);
-                    }
-                };
-                timer.Start();
-                try { result = SettingsFactory.GetSettings(args); }
-                catch (Exception ex) { result = ex; }
-                timer.Dispose();
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(60000), "the parameters dialog was not answered");
-            return result;
+            Exception error = UiThread.RunAnswering("frmParameters", () => result = SettingsFactory.GetSettings(args), answer);
+            return error ?? result;
         }
 
         [Fact]

@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using System.Windows.Forms;
 using TALLENEX.Wiz.Common;
 using Xunit;
 
@@ -14,20 +12,8 @@ namespace TALLENEX.Wiz.Tests
         public void ProgressWindow_AfterTheRun_CloseCanBePressed()
         {
             bool enabled = false;
-            Exception error = null;
-            Thread ui = new Thread(() =>
+            Exception error = UiThread.RunAnswering<frmMessageUI>("frmMessageUI", () =>
             {
-                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += delegate
-                {
-                    frmMessageUI form = Application.OpenForms["frmMessageUI"] as frmMessageUI;
-                    if (form != null && form.Visible)
-                    {
-                        timer.Stop();
-                        enabled = form.Enabled && form.btnClose.Enabled;
-                        form.btnClose.PerformClick();
-                    }
-                };
                 UIManager.DisplayUI = true;
                 try
                 {
@@ -36,15 +22,14 @@ namespace TALLENEX.Wiz.Tests
                     UIManager.ResetSubProgress(0, 9, "Updating Data");
                     UIManager.UpdateSubProgress(1, "Step done");
                     UIManager.UpdateMainProgress(1, "Update operation completed successfully");
-                    timer.Start();
                     UIManager.WaitInUserUI();
                 }
-                catch (Exception ex) { error = ex; }
-                finally { UIManager.DisplayUI = false; timer.Dispose(); }
+                finally { UIManager.DisplayUI = false; }
+            }, form =>
+            {
+                enabled = form.Enabled && form.btnClose.Enabled;
+                form.btnClose.PerformClick();
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(60000), "WaitInUserUI did not return");
             Assert.Null(error);
             Assert.True(enabled, "the window or its Close button was disabled");
         }
