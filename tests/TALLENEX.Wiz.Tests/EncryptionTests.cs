@@ -63,9 +63,13 @@ namespace TALLENEX.Wiz.Tests
                 CRAEncryption.UseAES = useAES;
                 try
                 {
-                    string encrypted = CRAEncryption.Encrypt("wizpassword");
-                    Assert.NotEqual("wizpassword", encrypted);
-                    Assert.Equal("wizpassword", CRAEncryption.Decrypt(encrypted));
+                    // Accented letters and the euro sign come back as they went in.
+                    foreach (string password in new[] { "wizpassword", "p\u00e4ssw\u00f6rd\u20ac" })
+                    {
+                        string encrypted = CRAEncryption.Encrypt(password);
+                        Assert.NotEqual(password, encrypted);
+                        Assert.Equal(password, CRAEncryption.Decrypt(encrypted));
+                    }
                 }
                 finally { CRAEncryption.UseAES = false; }
             }

@@ -22,15 +22,15 @@ namespace TALLENEX.CRAWiz.Security
             if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(salt))
                 return string.Empty;
 
-            Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(input, Convert.FromBase64String(salt), Pbkdf2Iterations);
-            return Convert.ToBase64String(pbkdf2.GetBytes(HashByteSize));
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(input, Convert.FromBase64String(salt), Pbkdf2Iterations))
+                return Convert.ToBase64String(pbkdf2.GetBytes(HashByteSize));
 		}
 
 		public string GenerateSalt()
 		{
             byte[] salt = new byte[SaltByteSize];
-            RNGCryptoServiceProvider rngCsp = new RNGCryptoServiceProvider();
-            rngCsp.GetBytes(salt);
+            using (RNGCryptoServiceProvider rngCsp = new RNGCryptoServiceProvider())
+                rngCsp.GetBytes(salt);
             return Convert.ToBase64String(salt);
 		}
 
@@ -69,7 +69,8 @@ namespace TALLENEX.CRAWiz.Security
                 // Convert the text to an array of bytes.
 
                 ICryptoTransform crptTransform = _cryptProvider.CreateEncryptor();
-                byte[] encryptedVal = crptTransform.TransformFinalBlock(ASCIIEncoding.ASCII.GetBytes(strData), 0, strData.Length);
+                byte[] plainVal = Encoding.UTF8.GetBytes(strData);
+                byte[] encryptedVal = crptTransform.TransformFinalBlock(plainVal, 0, plainVal.Length);
 
                 // Convert the byte array back to text.
 
@@ -103,7 +104,7 @@ namespace TALLENEX.CRAWiz.Security
 
                 // Convert the byte array back to text.
 
-                result = ASCIIEncoding.ASCII.GetString(encryptedVal);
+                result = Encoding.UTF8.GetString(encryptedVal);
 
                 return (result);
             }

@@ -50,7 +50,7 @@ namespace TALLENEX.Wiz.Encryption
             {
                 byte[] RC4_Encrypted = TALLENEX.Wiz.Encryption.RC4.Decode(encrypted);
                 byte[] RC4_Decrypted = TALLENEX.Wiz.Encryption.RC4.Decrypt(GetKeyHash(), RC4_Encrypted);
-                return TALLENEX.Wiz.Encryption.RC4.Decode(RC4_Decrypted);
+                return System.Text.Encoding.UTF8.GetString(RC4_Decrypted);
             }
         }
 
@@ -60,7 +60,7 @@ namespace TALLENEX.Wiz.Encryption
                 return _securityLibrary.Encrypt(decrypted);
             else
             {
-                byte[] RC4_Encoded = System.Text.Encoding.ASCII.GetBytes(decrypted);
+                byte[] RC4_Encoded = System.Text.Encoding.UTF8.GetBytes(decrypted);
                 byte[] RC4_Encrypted = TALLENEX.Wiz.Encryption.RC4.Encrypt(GetKeyHash(), RC4_Encoded);
                 return TALLENEX.Wiz.Encryption.RC4.Encode(RC4_Encrypted);
             }
