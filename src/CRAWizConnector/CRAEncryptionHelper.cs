@@ -93,7 +93,7 @@ namespace CRAWizConnector
             try
             {
                 string str2 = string.Empty;
-                short num = (short) Strings.Len(strInput);
+                int num = Strings.Len(strInput);
                 for (int i = 1; i <= num; i += 3)
                 {
                     str2 += Strings.Chr((int) Math.Round(Conversion.Val(Strings.Mid(strInput, i, 3))));
@@ -127,7 +127,7 @@ namespace CRAWizConnector
             {
                 string str2 = string.Empty;
                 object obj2 = str2;
-                short num = (short) Strings.Len(strInput);
+                int num = Strings.Len(strInput);
                 for (int i = 1; i <= num; i++)
                 {
                     str2 = Conversions.ToString(obj2 + Strings.Format(Strings.Asc(Strings.Mid(strInput, i, 1)), "000"));
@@ -156,7 +156,7 @@ namespace CRAWizConnector
                 if (Encrypt)
                 {
                     num2 = CryptEncrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen, dwDataLen);
-                    num = GetLastError();
+                    num = Marshal.GetLastWin32Error();
                     if (num2 == 0)
                     {
                         Information.Err().Raise(-2147221504, null, "Error during CryptEncrypt, return code: " + StringType.FromInteger(num2) + ", error code: " + StringType.FromInteger(num), null, null);
@@ -165,7 +165,7 @@ namespace CRAWizConnector
                 else
                 {
                     num2 = CryptDecrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen);
-                    num = GetLastError();
+                    num = Marshal.GetLastWin32Error();
                     if (num2 == 0)
                     {
                         Information.Err().Raise(-2147221504, null, "Error during CryptDecrypt, return code: " + StringType.FromInteger(num2) + ", error code: " + StringType.FromInteger(num), null, null);
@@ -261,6 +261,12 @@ namespace CRAWizConnector
                 if (StringType.StrCmp(this.m_Key, value, false) != 0)
                 {
                     this.m_Key = value;
+                    // The session key is derived from m_Key in Init, so a key set after Init derives it anew.
+                    if (this.hCryptProv != 0)
+                    {
+                        this.Release();
+                        this.Init();
+                    }
                 }
             }
         }

@@ -41,7 +41,7 @@ namespace CRAWizConnector
             }
             catch (Exception)
             {
-                strvalue = DBUtility.GetScalarValue("SELECT [VALUE] FROM ObjectStore.dbo.Properties WHERE [PROPERTY]='server'", BasicConnectionString).ToString();
+                strvalue = DBUtility.GetScalarValue("SELECT [VALUE] FROM ObjectStore.dbo.Properties WHERE [PROPERTY]='password'", BasicConnectionString).ToString();
             }
 
             try
@@ -56,6 +56,10 @@ namespace CRAWizConnector
                   CRAEncryption.UseAES = false;
 
                   decryptedvalue = CRAEncryption.Decrypt(strvalue);
+                }
+                else
+                {
+                    throw;
                 }
             }
             CRAEncryption.UseAES = false;

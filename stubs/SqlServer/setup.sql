@@ -87,9 +87,9 @@ CREATE DATABASE objectstore TEMPLATE tds_template OWNER crawiz;
 \c objectstore
 SET ROLE crawiz;
 CREATE TABLE Properties (Property varchar(64) NOT NULL, Value varchar(256));
-INSERT INTO Properties VALUES ('username', 'wizuser'), ('server', '93v86M5OULOO6GzIX8k7FQ==');
+INSERT INTO Properties VALUES ('username', 'wizuser'), ('password', '93v86M5OULOO6GzIX8k7FQ==');
 CREATE PROCEDURE wiz_util_GetPostLogIn(INOUT UserName varchar, INOUT Password varchar) LANGUAGE plpgsql AS $$
 BEGIN
     SELECT Value INTO UserName FROM Properties WHERE Property = 'username';
-    SELECT Value INTO Password FROM Properties WHERE Property = 'server';
+    SELECT Value INTO Password FROM Properties WHERE Property = 'password';
 END $$;

@@ -1,8 +1,9 @@
 /*
- * Stand-in for Windows' advapi32.dll (CryptoAPI) and kernel32.dll's GetLastError, which do not
- * exist under Mono: only the functions CRAWizConnector.CRAEncryptionHelper calls. A CALG_MD5 hash
+ * Stand-in for Windows' advapi32.dll (CryptoAPI), which does not exist under Mono: only the
+ * functions CRAWizConnector.CRAEncryptionHelper calls. A failure sets errno, which Mono hands to
+ * Marshal.GetLastWin32Error as Windows hands it the last error. A CALG_MD5 hash
  * of the data, a CALG_RC4 key made of that hash's 16 bytes, unsalted, as the enhanced provider
- * derives it, and RC4 in place, from Debian's libcrypto. Mono maps the two DLL names here through
+ * derives it, and RC4 in place, from Debian's libcrypto. Mono maps the DLL name here through
  * TALLENEX.Wiz.Common.DAL.dll.config.
  *
  * Mono marshals the ANSI and VBByRefStr strings as UTF-8 and copies back as many bytes as the
@@ -12,6 +13,7 @@
 #define OPENSSL_SUPPRESS_DEPRECATED
 #include <openssl/md5.h>
 #include <openssl/rc4.h>
+#include <errno.h>
 #include <string.h>
 
 #define CALG_MD5 0x8003
@@ -22,7 +24,6 @@
 #define ERROR_INVALID_PARAMETER 87
 #define SLOTS 64
 
-static int last_error;
 static MD5_CTX hashes[SLOTS];
 static int hash_used[SLOTS];
 static unsigned char keys[SLOTS][MD5_DIGEST_LENGTH];
@@ -35,7 +36,7 @@ static const unsigned short cp1252_high[32] = {
 
 static int fail(int error)
 {
-    last_error = error;
+    errno = error;
     return 0;
 }
 
@@ -137,9 +138,4 @@ int CryptDestroyKey(int hKey)
     if (hKey <= 0 || hKey > SLOTS || !key_used[hKey - 1]) return fail(NTE_BAD_KEY);
     key_used[hKey - 1] = 0;
     return 1;
-}
-
-int GetLastError(void)
-{
-    return last_error;
 }

@@ -35,7 +35,7 @@ namespace TALLENEX.Wiz.Tests
                 CRAEncryption.UseAES = false;
                 string rc4 = CRAEncryption.Encrypt("WizPass1");
                 Assert.Matches("^[0-9]{24}$", rc4);
-                StandIn.Execute(ObjectStore, "UPDATE Properties SET Value = '" + rc4 + "' WHERE Property = 'server'");
+                StandIn.Execute(ObjectStore, "UPDATE Properties SET Value = '" + rc4 + "' WHERE Property = 'password'");
                 Assert.Equal("WizPass1", new Configuration().GetWizPassword(ObjectStore));
                 Assert.False(CRAEncryption.UseAES);
             }

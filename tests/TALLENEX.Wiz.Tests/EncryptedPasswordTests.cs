@@ -1,3 +1,4 @@
+using CRAWizConnector;
 using System.Security.Cryptography;
 using System.Text;
 using TALLENEX.Wiz.Encryption;
@@ -33,9 +34,17 @@ namespace TALLENEX.Wiz.Tests
         public void PasswordEncryptedWithAnotherKey_FailsTheLogin()
         {
             // This key's wrong decryption stays printable ASCII, which Mono's marshalling can hand back.
-            Updater run = Update(Encrypt("another-key-21301", StandIn.Password));
+            string encrypted = Encrypt("another-key-21301", StandIn.Password);
+            Updater run = Update(encrypted);
             Assert.Equal(-1, run.ExitCode);
             Assert.Contains("[ERROR!] Login failed for user 'aporuser'.", run.Log);
+
+            // Handed that key after Init, DecryptString derives its session key from it.
+            CRAEncryptionHelper helper = new CRAEncryptionHelper();
+            helper.Init();
+            string key = "another-key-21301";
+            Assert.Equal(StandIn.Password, helper.DecryptString(ref encrypted, ref key));
+            helper.Release();
         }
     }
 }
