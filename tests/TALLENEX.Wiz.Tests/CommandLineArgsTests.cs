@@ -16,6 +16,11 @@ namespace TALLENEX.Wiz.Tests
             Assert.Equal("p w", args["PWD"]);
             Assert.Equal("C:\\x.txt", args["LOG_FILE"]);
             Assert.Equal(new[] { "DATABASE", "LOG_FILE", "PWD", "SERVER", "SILENT", "USER" }, System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Cast<string>(args.Keys), k => k));
+
+            // A value given as the next word keeps its colon.
+            args = new CommandLineArgs(new[] { "/LOG_FILE", "C:\\logs\\apor.log", "/SILENT" });
+            Assert.Equal("C:\\logs\\apor.log", args["LOG_FILE"]);
+            Assert.Equal(new[] { "LOG_FILE", "SILENT" }, System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Cast<string>(args.Keys), k => k));
         }
 
         [Fact]

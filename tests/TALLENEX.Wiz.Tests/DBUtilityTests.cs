@@ -70,6 +70,11 @@ namespace TALLENEX.Wiz.Tests
             Assert.Equal(new[] { "beforeuse" }, StandIn.Query("General", tables).Rows.Cast<DataRow>().Select(r => r[0].ToString()));
             Assert.Equal(0, StandIn.Query("NoRates", tables).Rows.Count);
             Assert.Equal(2, StandIn.Query("Samples", "SELECT * FROM AfterUse").Rows.Count);
+
+            // LF line ends: USE names the database on its own line, the batch's statements follow.
+            File.WriteAllText(script, "USE Samples\nCREATE TABLE LineFeeds (Id int)\nINSERT INTO LineFeeds VALUES (1)\n");
+            Assert.True(DBUtility.ExecuteSQLScriptFile(StandIn.ConnectionString("NoRates"), "General", script));
+            Assert.Equal(1, StandIn.Query("Samples", "SELECT * FROM LineFeeds").Rows.Count);
         }
     }
 }

@@ -23,7 +23,8 @@ namespace TALLENEX.Wiz.Common
 
             foreach (string Txt in Args)
             {
-                Parts = regex2.Split(Txt, 3);
+                // A word that starts with no switch prefix is the value of the switch before it, whole.
+                Parts = (Param != null && !Regex.IsMatch(Txt, @"^(-|/)")) ? new[] { Txt } : regex2.Split(Txt, 3);
                 switch (Parts.Length)
                 {
                     case 1:

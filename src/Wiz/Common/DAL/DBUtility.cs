@@ -147,7 +147,15 @@ namespace TALLENEX.Wiz.Common.DAL
             if (command.Connection.State != ConnectionState.Open)
                 command.Connection.Open();
             command.CommandTimeout = 0;
-            return command.ExecuteReader(CommandBehavior.CloseConnection);
+            try
+            {
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                command.Connection.Close();
+                throw;
+            }
         }
 
 
@@ -449,8 +457,14 @@ namespace TALLENEX.Wiz.Common.DAL
             sqlCommand.CommandTimeout = 0;
 
             sqlConnection.Open();
-            SqlCommandBuilder.DeriveParameters(sqlCommand);
-            sqlConnection.Close();
+            try
+            {
+                SqlCommandBuilder.DeriveParameters(sqlCommand);
+            }
+            finally
+            {
+                sqlConnection.Close();
+            }
 
             if (string.Compare(sqlCommand.Parameters[0].ParameterName, "@RETURN_VALUE") == 0)
                 sqlCommand.Parameters.RemoveAt("@RETURN_VALUE");
@@ -556,7 +570,7 @@ namespace TALLENEX.Wiz.Common.DAL
         {
             String script = System.IO.File.ReadAllText(filename);
 
-            string[] batches = script.Split(new string[] { "\nGO", "\ngo", "\nGo", "\ngO" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] batches = System.Text.RegularExpressions.Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             if (batches.Length > 0)
             {
@@ -573,10 +587,10 @@ namespace TALLENEX.Wiz.Common.DAL
                             if (batches[i].Replace("\r", "").Replace("\n", "").Trim() != "")
                             {
 
-                                if (batches[i].Trim().Substring(0, 3).ToUpper() == "USE")
+                                if (batches[i].Trim().ToUpper().StartsWith("USE"))
                                 {
                                     int startpos = batches[i].Trim().ToUpper().IndexOf("USE");
-                                    int endpos = batches[i].Trim().IndexOf("\r");
+                                    int endpos = batches[i].Trim().IndexOfAny(new char[] { '\r', '\n' });
                                     if (endpos < 0)
                                         endpos = batches[i].Trim().Length;
                                     string strDB = batches[i].Trim().Substring(startpos + 3, endpos - startpos - 3).Trim();
