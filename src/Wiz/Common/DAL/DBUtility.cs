@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 
 namespace TALLENEX.Wiz.Common.DAL
 {
@@ -570,7 +571,7 @@ namespace TALLENEX.Wiz.Common.DAL
         {
             String script = System.IO.File.ReadAllText(filename);
 
-            string[] batches = System.Text.RegularExpressions.Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string[] batches = Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
             if (batches.Length > 0)
             {
