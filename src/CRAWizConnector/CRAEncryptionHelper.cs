@@ -79,35 +79,32 @@ namespace CRAWizConnector
 
         public CRAEncryptionHelper()
         {
-            this.Class_Initialize_Renamed();
+            this.Class_Initialize();
         }
 
-        private void Class_Initialize_Renamed()
+        private void Class_Initialize()
         {
             this.m_Key = "<encryption-key>";
         }
 
         private string Decode(ref string strInput)
         {
-            string str;
             try
             {
-                string str2 = string.Empty;
-                int num = Strings.Len(strInput);
-                for (int i = 1; i <= num; i += 3)
+                string decoded = string.Empty;
+                int length = Strings.Len(strInput);
+                for (int i = 1; i <= length; i += 3)
                 {
-                    str2 += Strings.Chr((int) Math.Round(Conversion.Val(Strings.Mid(strInput, i, 3))));
+                    decoded += Strings.Chr((int) Math.Round(Conversion.Val(Strings.Mid(strInput, i, 3))));
                 }
-                str = str2;
+                return decoded;
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exception = exception1;
+                ProjectData.SetProjectError(exception);
                 EventLog.WriteEntry("CRAWizConnector", exception.Message, EventLogEntryType.Error);
                 throw;
             }
-            return str;
         }
 
         public string DecryptString(ref string Text, [Optional, DefaultParameterValue("")] ref string Password)
@@ -122,65 +119,57 @@ namespace CRAWizConnector
 
         private string Encode(ref string strInput)
         {
-            string str;
             try
             {
-                string str2 = string.Empty;
-                object obj2 = str2;
-                int num = Strings.Len(strInput);
-                for (int i = 1; i <= num; i++)
+                string encoded = string.Empty;
+                int length = Strings.Len(strInput);
+                for (int i = 1; i <= length; i++)
                 {
-                    str2 = Conversions.ToString(obj2 + Strings.Format(Strings.Asc(Strings.Mid(strInput, i, 1)), "000"));
-                    obj2 = str2;
+                    encoded += Strings.Format(Strings.Asc(Strings.Mid(strInput, i, 1)), "000");
                 }
-                str = str2;
+                return encoded;
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exception = exception1;
+                ProjectData.SetProjectError(exception);
                 EventLog.WriteEntry("CRAWizConnector", exception.Message, EventLogEntryType.Error);
                 throw;
             }
-            return str;
         }
 
         private string EncryptDecrypt(string Text, ref bool Encrypt)
         {
-            string str;
             try
             {
-                int num;
-                int num2;
+                int errorCode;
+                int result;
                 int dwDataLen = Strings.Len(Text);
                 if (Encrypt)
                 {
-                    num2 = CryptEncrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen, dwDataLen);
-                    num = Marshal.GetLastWin32Error();
-                    if (num2 == 0)
+                    result = CryptEncrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen, dwDataLen);
+                    errorCode = Marshal.GetLastWin32Error();
+                    if (result == 0)
                     {
-                        Information.Err().Raise(-2147221504, null, "Error during CryptEncrypt, return code: " + StringType.FromInteger(num2) + ", error code: " + StringType.FromInteger(num), null, null);
+                        Information.Err().Raise(Constants.vbObjectError, null, "Error during CryptEncrypt, return code: " + StringType.FromInteger(result) + ", error code: " + StringType.FromInteger(errorCode), null, null);
                     }
                 }
                 else
                 {
-                    num2 = CryptDecrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen);
-                    num = Marshal.GetLastWin32Error();
-                    if (num2 == 0)
+                    result = CryptDecrypt(this.hKey, 0, 1, 0, ref Text, ref dwDataLen);
+                    errorCode = Marshal.GetLastWin32Error();
+                    if (result == 0)
                     {
-                        Information.Err().Raise(-2147221504, null, "Error during CryptDecrypt, return code: " + StringType.FromInteger(num2) + ", error code: " + StringType.FromInteger(num), null, null);
+                        Information.Err().Raise(Constants.vbObjectError, null, "Error during CryptDecrypt, return code: " + StringType.FromInteger(result) + ", error code: " + StringType.FromInteger(errorCode), null, null);
                     }
                 }
-                str = Strings.Left(Text, dwDataLen);
+                return Strings.Left(Text, dwDataLen);
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exception = exception1;
+                ProjectData.SetProjectError(exception);
                 EventLog.WriteEntry("CRAWizConnector", exception.Message, EventLogEntryType.Error);
                 throw;
             }
-            return str;
         }
 
         public string EncryptString(ref string Text, [Optional, DefaultParameterValue("")] ref string Password)
@@ -198,31 +187,29 @@ namespace CRAWizConnector
         {
             try
             {
-                VariantType type = VariantType.Empty;
-                string pszProvider = "Microsoft Enhanced Cryptographic Provider v1.0";
-                int num = CryptAcquireContext(ref this.hCryptProv, ref type, ref pszProvider, 1, CRYPT_VERIFYCONTEXT);
-                if (num == 0)
+                VariantType container = VariantType.Empty;
+                string pszProvider = SERVICE_PROVIDER;
+                if (CryptAcquireContext(ref this.hCryptProv, ref container, ref pszProvider, PROV_RSA_FULL, CRYPT_VERIFYCONTEXT) == 0)
                 {
                     int lastDllError = Information.Err().LastDllError;
-                    Information.Err().Raise(-2147221504, "clsEncryption.Init", "Error during CryptAcquireContext for a new key container (" + Conversion.Hex(lastDllError) + ").\r\nA container with this name probably already exists.", null, null);
+                    Information.Err().Raise(Constants.vbObjectError, "clsEncryption.Init", "Error during CryptAcquireContext for a new key container (" + Conversion.Hex(lastDllError) + ").\r\nA container with this name probably already exists.", null, null);
                 }
-                if (CryptCreateHash(this.hCryptProv, 0x8003, 0, 0, ref this.hHash) == 0)
+                if (CryptCreateHash(this.hCryptProv, CALG_MD5, 0, 0, ref this.hHash) == 0)
                 {
-                    Information.Err().Raise(-2147221504, null, "Could not create a Hash Object (CryptCreateHash API)", null, null);
+                    Information.Err().Raise(Constants.vbObjectError, null, "Could not create a Hash Object (CryptCreateHash API)", null, null);
                 }
                 if (CryptHashData(this.hHash, ref this.m_Key, Strings.Len(this.m_Key), 0) == 0)
                 {
-                    Information.Err().Raise(-2147221504, null, "Could not calculate a Hash Value (CryptHashData API)", null, null);
+                    Information.Err().Raise(Constants.vbObjectError, null, "Could not calculate a Hash Value (CryptHashData API)", null, null);
                 }
-                if (CryptDeriveKey(this.hCryptProv, 0x6801, this.hHash, 0, ref this.hKey) == 0)
+                if (CryptDeriveKey(this.hCryptProv, ENCRYPT_ALGORITHM, this.hHash, 0, ref this.hKey) == 0)
                 {
-                    Information.Err().Raise(-2147221504, null, "Could not create a session key (CryptDeriveKey API)", null, null);
+                    Information.Err().Raise(Constants.vbObjectError, null, "Could not create a session key (CryptDeriveKey API)", null, null);
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exception = exception1;
+                ProjectData.SetProjectError(exception);
                 EventLog.WriteEntry("CRAWizConnector", exception.Message, EventLogEntryType.Error);
                 throw;
             }
@@ -245,10 +232,9 @@ namespace CRAWizConnector
                     CryptReleaseContext(this.hCryptProv, 0);
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exception = exception1;
+                ProjectData.SetProjectError(exception);
                 EventLog.WriteEntry("CRAWizConnector", exception.Message, EventLogEntryType.Error);
                 throw;
             }
