@@ -47,8 +47,8 @@ namespace TALLENEX.CRAWiz.Security
             _cryptProvider = new AesCryptoServiceProvider();
             _cryptProvider.BlockSize = 128;
             _cryptProvider.KeySize = 256;
-            _cryptProvider.IV = ASCIIEncoding.UTF8.GetBytes(Vector);
-            _cryptProvider.Key = ASCIIEncoding.UTF8.GetBytes(Key);
+            _cryptProvider.IV = Encoding.UTF8.GetBytes(Vector);
+            _cryptProvider.Key = Encoding.UTF8.GetBytes(Key);
             _cryptProvider.Mode = CipherMode.CBC;
             _cryptProvider.Padding = PaddingMode.PKCS7;
 
@@ -62,21 +62,17 @@ namespace TALLENEX.CRAWiz.Security
                 throw (new Exception("Encryption is not initialized."));
             }
 
-            string result = "";
-
             try
             {
                 // Convert the text to an array of bytes.
 
-                ICryptoTransform crptTransform = _cryptProvider.CreateEncryptor();
+                ICryptoTransform cryptTransform = _cryptProvider.CreateEncryptor();
                 byte[] plainVal = Encoding.UTF8.GetBytes(strData);
-                byte[] encryptedVal = crptTransform.TransformFinalBlock(plainVal, 0, plainVal.Length);
+                byte[] encryptedVal = cryptTransform.TransformFinalBlock(plainVal, 0, plainVal.Length);
 
                 // Convert the byte array back to text.
 
-                result = Convert.ToBase64String(encryptedVal);
-
-                return (result);
+                return Convert.ToBase64String(encryptedVal);
             }
             catch (Exception ex)
             {
@@ -92,21 +88,17 @@ namespace TALLENEX.CRAWiz.Security
                 throw (new Exception("Encryption is not initialized."));
             }
 
-            string result = "";
-
             try
             {
                 // Convert the text to an array of bytes.
 
-                ICryptoTransform crptTransform = _cryptProvider.CreateDecryptor();
-                byte[] tmpValue = Convert.FromBase64String(strData);
-                byte[] encryptedVal = crptTransform.TransformFinalBlock(tmpValue, 0, tmpValue.Length);
+                ICryptoTransform cryptTransform = _cryptProvider.CreateDecryptor();
+                byte[] encryptedVal = Convert.FromBase64String(strData);
+                byte[] decryptedVal = cryptTransform.TransformFinalBlock(encryptedVal, 0, encryptedVal.Length);
 
                 // Convert the byte array back to text.
 
-                result = Encoding.UTF8.GetString(encryptedVal);
-
-                return (result);
+                return Encoding.UTF8.GetString(decryptedVal);
             }
             catch (Exception ex)
             {

@@ -13,36 +13,36 @@ namespace TALLENEX.CRAWiz.Security
     ComVisible(true)]
     public class SecurityLibrary : ISecurityLibrary
     {
-        private CryptographyHelper _cryotography = new CryptographyHelper();
+        private CryptographyHelper _cryptography = new CryptographyHelper();
         public string GenerateHash(string input, string salt)
         {
-            return _cryotography.GenerateHash(input, salt);
+            return _cryptography.GenerateHash(input, salt);
         }
 
         public string GenerateSalt()
         {
-            return _cryotography.GenerateSalt();
+            return _cryptography.GenerateSalt();
             
         }
 
         public bool ValidateHash(string hashedVal, string nonHashedVal, string salt)
         {
-            return _cryotography.ValidateHash(hashedVal, nonHashedVal, salt);
+            return _cryptography.ValidateHash(hashedVal, nonHashedVal, salt);
         }
 
         public void InitEncrypt(string Vector, string Key)
         {
-            _cryotography.InitEncrypt(Vector, Key);
+            _cryptography.InitEncrypt(Vector, Key);
         }
 
         public string Encrypt(string strData)
         {
-            return _cryotography.Encrypt(strData);
+            return _cryptography.Encrypt(strData);
         }
 
         public string Decrypt(string strData)
         {
-            return _cryotography.Decrypt(strData);
+            return _cryptography.Decrypt(strData);
         }
     }
     #endregion
