@@ -37,8 +37,7 @@ namespace TALLENEX.Wiz.Encryption
         {
             byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(m_Key);
             System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] hashBytes = md5.ComputeHash(inputBytes);
-            return hashBytes;
+            return md5.ComputeHash(inputBytes);
         }
         #endregion
         #region --Decrypt and Encrypt methods--

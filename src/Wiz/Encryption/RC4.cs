@@ -32,7 +32,7 @@ namespace TALLENEX.Wiz.Encryption
             return EncryptOutput(key, data).ToArray();
         }
 
-        private static byte[] EncryptInitalize(byte[] key)
+        private static byte[] EncryptInitialize(byte[] key)
         {
             byte[] s = Enumerable.Range(0, 256)
               .Select(i => (byte)i)
@@ -50,7 +50,7 @@ namespace TALLENEX.Wiz.Encryption
 
         private static IEnumerable<byte> EncryptOutput(byte[] key, IEnumerable<byte> data)
         {
-            byte[] s = EncryptInitalize(key);
+            byte[] s = EncryptInitialize(key);
 
             int i = 0;
             int j = 0;
@@ -89,7 +89,7 @@ namespace TALLENEX.Wiz.Encryption
             string output = "";
             for (int index = 0; index < strInput.Length; index++)
             {
-                output = output + ((strInput[index]).ToString("000"));
+                output = output + strInput[index].ToString("000");
             }
             return output;
         }
@@ -110,9 +110,9 @@ namespace TALLENEX.Wiz.Encryption
 
             for (int index = 0; index < strInput.Length; index += 3)
             {
-                output.Add(Convert.ToByte(Convert.ToChar(int.Parse(Mid(strInput, index, 3)))));
+                output.Add(Convert.ToByte(int.Parse(Mid(strInput, index, 3))));
             }
-            return output.ToArray(); ;
+            return output.ToArray();
         }
 
         private static string Mid(string source, int startIndex, int length)
