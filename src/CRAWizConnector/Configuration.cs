@@ -19,7 +19,7 @@ namespace CRAWizConnector
 
             try
             {
-                int a = DBUtility.ExecuteSP(BasicConnectionString, "wiz_util_GetPostLogIn", ref outParam, "", "");
+                DBUtility.ExecuteSP(BasicConnectionString, "wiz_util_GetPostLogIn", ref outParam, "", "");
                 strvalue = outParam[0].ToString();
             }
             catch(Exception) { 
@@ -36,7 +36,7 @@ namespace CRAWizConnector
 
             try
             {
-                int a = DBUtility.ExecuteSP(BasicConnectionString, "wiz_util_GetPostLogIn", ref outParam, "", "");
+                DBUtility.ExecuteSP(BasicConnectionString, "wiz_util_GetPostLogIn", ref outParam, "", "");
                 strvalue = outParam[1].ToString();
             }
             catch (Exception)

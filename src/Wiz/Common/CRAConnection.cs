@@ -88,19 +88,19 @@ namespace TALLENEX.Wiz.Common
 
         public string GetDBServerAliasFromRegistry()
         {  
-            object klocal = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\CalmeTix Services, Inc.\CRA Wiz", "Server", @"");
-            if (klocal == null || klocal.ToString() == "") 
+            object server = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\CalmeTix Services, Inc.\CRA Wiz", "Server", @"");
+            if (server == null || server.ToString() == "") 
             {
-                klocal = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\CalmeTix Services, Inc.\CRA Wiz", "Server", @"");
+                server = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\CalmeTix Services, Inc.\CRA Wiz", "Server", @"");
             
-                if (klocal == null || klocal.ToString() == "")
+                if (server == null || server.ToString() == "")
                 {                
-                    klocal = Registry.GetValue(@"HKEY_CURRENT_USER\CalmeTix Services, Inc.\CRA Wiz", "Server", "(local)");
-                    if (klocal == null)
-                        klocal = "(local)";
+                    server = Registry.GetValue(@"HKEY_CURRENT_USER\CalmeTix Services, Inc.\CRA Wiz", "Server", "(local)");
+                    if (server == null)
+                        server = "(local)";
                 }
             }            
-            return klocal.ToString();
+            return server.ToString();
         }
 
         #region -- Properties --
@@ -152,7 +152,7 @@ namespace TALLENEX.Wiz.Common
         private static string ReadIniFile(string fileName, string Section, string Key)
         {
             System.Text.StringBuilder s = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", s, 255, fileName);
+            GetPrivateProfileString(Section, Key, "", s, 255, fileName);
             return s.ToString();
         }
     }
