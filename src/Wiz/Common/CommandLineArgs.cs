@@ -14,9 +14,9 @@ namespace TALLENEX.Wiz.Common
         public CommandLineArgs(string[] Args)
         {
             Parameters = new StringDictionary();
-            Regex regex2 = new Regex(@"^-{1,2}|^/|=|:",
+            Regex splitter = new Regex(@"^-{1,2}|^/|=|:",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
-            Regex regex1 = new Regex(@"^['""]?(.*?)['""]?$",
+            Regex quoteRemover = new Regex(@"^['""]?(.*?)['""]?$",
                 RegexOptions.IgnoreCase | RegexOptions.Compiled);
             string Param = null;
             string[] Parts;
@@ -24,7 +24,7 @@ namespace TALLENEX.Wiz.Common
             foreach (string Txt in Args)
             {
                 // A word that starts with no switch prefix is the value of the switch before it, whole.
-                Parts = (Param != null && !Regex.IsMatch(Txt, @"^(-|/)")) ? new[] { Txt } : regex2.Split(Txt, 3);
+                Parts = (Param != null && !Regex.IsMatch(Txt, @"^(-|/)")) ? new[] { Txt } : splitter.Split(Txt, 3);
                 switch (Parts.Length)
                 {
                     case 1:
@@ -33,7 +33,7 @@ namespace TALLENEX.Wiz.Common
                             if (!Parameters.ContainsKey(Param.ToUpper()))
                             {
                                 Parts[0] =
-                                    regex1.Replace(Parts[0], "$1");
+                                    quoteRemover.Replace(Parts[0], "$1");
                                 Parameters.Add(Param.ToUpper(), Parts[0]);
                             }
                             Param = null;
@@ -57,7 +57,7 @@ namespace TALLENEX.Wiz.Common
                         Param = Parts[1];
                         if (!Parameters.ContainsKey(Param.ToUpper()))
                         {
-                            Parts[2] = regex1.Replace(Parts[2], "$1");
+                            Parts[2] = quoteRemover.Replace(Parts[2], "$1");
                             Parameters.Add(Param.ToUpper(), Parts[2]);
                         }
                         Param = null;
