@@ -24,43 +24,43 @@ namespace TALLENEX.Wiz.Common.DAL
         {
             string comp = System.Environment.MachineName;
 
-            string CRA_DB_PATH;
-            string HOST_NAME = string.Empty;
+            string workstationId;
+            string connectionString = string.Empty;
             string CONN =
                 "Data Source={0};Workstation ID={1};User ID={2};Password={3}";
 
             try
             {
-                CRA_DB_PATH = comp + censusYear + activityYear;
+                workstationId = comp + censusYear + activityYear;
 
-                HOST_NAME = string.Format(CONN, databaseServer,
-                    CRA_DB_PATH, databaseUserID, databaseUserPassword);
+                connectionString = string.Format(CONN, databaseServer,
+                    workstationId, databaseUserID, databaseUserPassword);
             }
             catch
             {
             }
 
-            return HOST_NAME;
+            return connectionString;
         }
 
         public static string GetConnectionString(string databaseServer, string databaseUserID, string databaseUserPassword)
         {
             string comp = System.Environment.MachineName;
 
-            string HOST_NAME = string.Empty;
+            string connectionString = string.Empty;
             string CONN =
                 "Data Source={0};Workstation ID={1};User ID={2};Password={3}";
 
             try
             {
-                HOST_NAME = string.Format(CONN, databaseServer,
+                connectionString = string.Format(CONN, databaseServer,
                     comp, databaseUserID, databaseUserPassword);
             }
             catch
             {
             } 
 
-            return HOST_NAME;
+            return connectionString;
         }
 
         #region Mapping methods to DataTable
@@ -102,9 +102,7 @@ namespace TALLENEX.Wiz.Common.DAL
 
         public static DataTable GetDataTableFromText(string strSQL, string strConnectionString)
         {
-            SqlCommand objCommand = null;
-
-            objCommand = new SqlCommand();
+            SqlCommand objCommand = new SqlCommand();
             objCommand.CommandText = strSQL;
             objCommand.Connection = new SqlConnection(strConnectionString);
             objCommand.CommandType = CommandType.Text;
@@ -162,9 +160,7 @@ namespace TALLENEX.Wiz.Common.DAL
 
         public static SqlDataReader GetDataReaderFromText(string strSQL, string strConnectionString)
         {
-            SqlCommand objCommand = null;
-
-            objCommand = new SqlCommand();
+            SqlCommand objCommand = new SqlCommand();
             objCommand.CommandText = strSQL;
             objCommand.Connection = new SqlConnection(strConnectionString);
             objCommand.CommandType = CommandType.Text;
@@ -203,11 +199,11 @@ namespace TALLENEX.Wiz.Common.DAL
                     objCommand.Connection = conn;
                     objCommand.CommandType = CommandType.Text;
                     objCommand.CommandTimeout = 0;
-                    SqlDataAdapter objDataAdapater = new SqlDataAdapter(objCommand);
+                    SqlDataAdapter objDataAdapter = new SqlDataAdapter(objCommand);
                     objDataTable = new DataTable("SelectTable");
 
                     conn.Open();
-                    objDataAdapater.Fill(objDataTable);
+                    objDataAdapter.Fill(objDataTable);
                     conn.Close();
                 }
             }
@@ -239,10 +235,7 @@ namespace TALLENEX.Wiz.Common.DAL
 
             try
             {
-                string connStr = strConnectionString;
-
-                SqlCommand objCommand = DiscoverSPParams(connStr, strSPName, paramValues);
-                SqlDataAdapter objDataAdapater = new SqlDataAdapter(objCommand);
+                SqlCommand objCommand = DiscoverSPParams(strConnectionString, strSPName, paramValues);
 
                 objDataTable = GetDataTable(objCommand);
             }
@@ -315,11 +308,11 @@ namespace TALLENEX.Wiz.Common.DAL
             {
                 using (SqlConnection conn = objCommand.Connection)
                 {
-                    SqlDataAdapter objDataAdapater = new SqlDataAdapter(objCommand);
+                    SqlDataAdapter objDataAdapter = new SqlDataAdapter(objCommand);
                     objDataSet = new DataSet("GetDataSet"); //Fill the dataset using default value.
 
                     conn.Open();
-                    objDataAdapater.Fill(objDataSet);
+                    objDataAdapter.Fill(objDataSet);
                     conn.Close();
                 }
             }
@@ -498,11 +491,9 @@ namespace TALLENEX.Wiz.Common.DAL
         {
             DataTable dtResult = null;
 
-            string connStr = strConnectionString;
-
             try
             {
-                SqlCommand objCommand = DiscoverSPParams(connStr, strSpName, paramValues);
+                SqlCommand objCommand = DiscoverSPParams(strConnectionString, strSpName, paramValues);
 
                 dtResult = GetDataTable(objCommand);
             }
