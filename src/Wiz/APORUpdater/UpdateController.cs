@@ -56,9 +56,7 @@ namespace TALLENEX.Wiz.APORUpdater
             InfoManager.ManageMainChanges("Updating Data", 0, 1);
             InfoManager.ManageSubChanges("Updating Data", 0, 9);
 
-            bool bSuccess = UpdateAPORData();
-
-            return bSuccess;
+            return UpdateAPORData();
         }
 
         private bool UpdateAPORData()

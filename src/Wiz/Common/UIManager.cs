@@ -54,9 +54,8 @@ namespace TALLENEX.Wiz.Common
 
         public static void CreateAndSetSubMessage(string message)
         {
-            string l_sMessage ="";
             strSubMessages.Add(message.Trim());
-            l_sMessage = (string)strSubMessages[0];
+            string l_sMessage = (string)strSubMessages[0];
             for (int i = 1; i < strSubMessages.Count; i++)
             {
                 l_sMessage = l_sMessage + Environment.NewLine + (string)strSubMessages[i];
